@@ -568,7 +568,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
              // The kernel size stays 0 unless InitSmoothingParams set it from a compound row with
              // a smoothing type other than None.
              AgileParameters agileParams = new AgileParameters(PeakUtil.TimeSegments, this.m_smoothingKernelSize);
-             agileParams.PeakFilterParameters = peakFilterParams;
+             ((IFindPeaksParameters)agileParams).PeakFilterParameters = peakFilterParams;
              return agileParams;
         }
 

@@ -25,6 +25,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         private int m_mergedPeakCount = 0;
         private PeakErrorFlags m_peakError;
         private PeakStatus m_peakStatus;
+        private double m_initialWidthInMinutes;
 
         /// <summary>
         /// Every attribute listed here needs a matching case in GetValue; a key added here without
@@ -251,6 +252,18 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             set
             {
                 m_peakStatus = value;
+            }
+        }
+
+        double IMsMsChromPeak.InitialWidthInMinutes
+        {
+            get
+            {
+                return m_initialWidthInMinutes;
+            }
+            set
+            {
+                m_initialWidthInMinutes = value;
             }
         }
 
