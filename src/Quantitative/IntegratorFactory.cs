@@ -89,9 +89,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     public class GeneralIntegrator : Integrator
     {
         /// <summary>
-        /// Default RTE settings: every point used (sampling 1), no smoothing, no detection filter,
-        /// start and stop slope thresholds of 1 and 0.5, peak location by apex (0), baseline reset
-        /// after 6 points (0), valley ratio 100 percent (0), drop-line baseline (0).
+        /// Default RTE settings: every point used (sampling 1), no smoothing, the 9-point detection
+        /// filter (3), start and stop thresholds of 5000 and 2500 (the finder divides them by its Y
+        /// scale factor, 1e6 for ordinary data, and takes them relative to the signal), peak location
+        /// by apex (0), baseline reset after 6 points (0), valley ratio 100 percent (0), drop-line
+        /// baseline (0).
         /// </summary>
         internal static IPSetRTEIntegrator sDefaultRTEParams = new PSetRTEIntegrator();
 
@@ -133,8 +135,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         public PSetRTEIntegrator()
         {
             DataPointSampling = 1;
-            StartThreshold = 1.0;
-            StopThreshold = 0.5;
+            DetectionFiltering = 3;
+            StartThreshold = 5000;
+            StopThreshold = 2500;
         }
 
         public int DataPointSampling { get; set; }
