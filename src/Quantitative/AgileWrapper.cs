@@ -75,9 +75,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
       // remove any existing peaks that overlap with the newly manual integrated peak
       peakList.RemoveOverlappingPeaks(chromPeak);
       // Overlaps are removed before the add so the new peak is never dropped as overlapping
-      // itself; sorting by StartX afterwards restores the list order.
+      // itself; sorting by retention time afterwards restores the list order.
       peakList.Add(chromPeak);
-      ((ISortByAttribute)peakList).Sort(ResultAttribute.StartX);
+      ((ISortByAttribute)peakList).Sort(ResultAttribute.RetentionTime);
       return chromPeak;
     }
 

@@ -474,7 +474,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                             case "InitialEnableShoulders":
                                 genieParams.InitialEnableShoulders = bool.Parse(parameterValue);
                                 break;
-                            case "InitialPeakWdith":
+                            case "InitialPeakWidth":
                                 genieParams.InitialPeakWidth = double.Parse(parameterValue);
                                 break;
                             case "InitialThreshold":

@@ -143,6 +143,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             // For example, with a factor of 60, StartX 1.5 becomes 90.
             m_endX *= conversionFactor;
             m_startX *= conversionFactor;
+            // The baseline is a polynomial in (x - StartX), so its slope and curve scale inversely.
+            for (int i = 1; m_baselineCoefficients != null && i < m_baselineCoefficients.Length; i++)
+                m_baselineCoefficients[i] /= Math.Pow(conversionFactor, i);
         }
         #endregion
 

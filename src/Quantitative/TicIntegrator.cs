@@ -341,9 +341,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
                 // times 5 gives 100.
                 m_scaledNoiseFactor2 = x * x;
             }
-            // Runs on every call and writes files to a fixed folder; a missing folder throws out
-            // of peak finding.
-            DebugWriteNoiseRanges();
         }
 
         private void FindNoiseRanges()
@@ -649,7 +646,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
         // convert peak to IChromPeak, then add to return peakList
         private IMsd.IPeakList OutputPeakList() 
         {
-            PeakWithBaseline.DebugWritePeaks(m_peaks);
             QuantChromPeakList rtnList = new QuantChromPeakList();
             foreach (PeakWithBaseline peak in m_peaks) {
                 rtnList.Add(peak.ConvertToQuantChromPeak());
