@@ -198,7 +198,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             summary.passes = 1;
             summary.seglength = n;
             summary.filterwidth = FILTER_WIDTH;
-            if (max - min <= MIN_SIGNAL_IN_NOISE_UNITS * sd || max == min)
+            if (max - summary.bl <= MIN_SIGNAL_IN_NOISE_UNITS * sd || max == min)
             {
                 error = SordidError.INSUFFICIENT_SIGNAL;
                 summary.messages = new string[] { "No signal above the noise" };
