@@ -107,11 +107,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative.CoreDataTypes
         public double NoiseValue { get; set; }
     }
 
-    public class QuantPSetSignalToNoise : IPSetSignalToNoise
+    /// <summary>
+    /// Signal-to-noise parameters of Quant data; the same settings as the reader's set.
+    /// </summary>
+    public class QuantPSetSignalToNoise : PSetSignalToNoise
     {
-        public RangeCollection NoiseRegions { get; set; }
-        public NoiseType NoiseTypeDefinition { get; set; }
-        public double NoiseMultiplier { get; set; }
     }
 
     public class XYMath : IXYMath
