@@ -4,6 +4,9 @@ using System.Linq;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative.CoreDataTypes;
 
+// Integrators share one static peak filter and the static settings, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PeakIntegration.Tests
 {
     /// <summary>
