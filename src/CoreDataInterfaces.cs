@@ -465,7 +465,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     {
         double Convert(DataUnit from, DataUnit to, double value);
         void Convert(DataUnit from, DataUnit to, double[] values);
-        double Interpolate(DataUnit from, DataUnit to, double value);
     }
 
     public interface IDataSource

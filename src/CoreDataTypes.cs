@@ -205,14 +205,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                 values[i] = Convert(from, to, values[i]);
         }
 
-        /// <summary>
-        /// Time units are proportional, so interpolating between them is the plain conversion.
-        /// </summary>
-        public double Interpolate(DataUnit from, DataUnit to, double value)
-        {
-            return Convert(from, to, value);
-        }
-
         private static double SecondsPer(DataUnit unit)
         {
             switch (unit)

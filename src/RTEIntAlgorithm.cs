@@ -498,7 +498,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 
          for (Int16 m = 1; m <= bh; m++)
          {
-           where[j - 1].s_raw += obj.GetData(obj.YDATA(x + m));
+           where[j - 1].s_raw += obj.GetData(obj.YDATA(x + m - ioff + 1));
          }
       }
       else
@@ -756,20 +756,20 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         {
           if (left_right)
           {
-            adj_data = pSignal.GetData(pSignal.YDATA(where[j - 1].s_stop));
+            adj_data = pSignal.GetData(pSignal.YDATA(where[j - 1].s_stop - ioff + 1));
 
             where[j - 1].s_stop--;
-            where[j - 1].s_bl_d = pSignal.GetData(pSignal.YDATA(where[j - 1].s_stop));
+            where[j - 1].s_bl_d = pSignal.GetData(pSignal.YDATA(where[j - 1].s_stop - ioff + 1));
             stop = where[j - 1].s_stop;
             stop_a = where[j - 1].s_bl_d;
             didx--;
           }
           else
           {
-            adj_data = pSignal.GetData(pSignal.YDATA(where[j - 1].s_start));
+            adj_data = pSignal.GetData(pSignal.YDATA(where[j - 1].s_start - ioff + 1));
 
             where[j - 1].s_start++;
-            where[j - 1].s_trap = pSignal.GetData(pSignal.YDATA(where[j - 1].s_start));
+            where[j - 1].s_trap = pSignal.GetData(pSignal.YDATA(where[j - 1].s_start - ioff + 1));
             i = where[j - 1].s_start;
             start_a = where[j - 1].s_trap;
             didx++;

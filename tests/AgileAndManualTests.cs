@@ -156,6 +156,8 @@ namespace PeakIntegration.Tests
 
             Assert.InRange(peak.Area / 60 / -AreaAboveLine(chrom, 2.8, 90, 3.2, 90), 0.97, 1.03);
             Assert.Equal(90, peak.StartBaselineY, 0);
+            // The list the finder made for the peak comes back through ref.
+            Assert.Same(peak, Assert.Single(list));
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative.CoreDataTypes;
 
-// Integrators share one static peak filter and the static settings, so tests run one at a time.
+// Tests change the static settings and the current culture, so they run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PeakIntegration.Tests

@@ -25,6 +25,15 @@ namespace PeakIntegration.Tests
             // Width and symmetry come from Integrator.ComputeChromMetrics: 2.355 sigma, symmetric.
             Assert.InRange(peaks[0].FullWidthAtHalfMaximum, 0.11, 0.125);
             Assert.InRange(peaks[0].Symmetry, 0.9, 1.1);
+
+            // The thresholds are relative, so the same trace in ten times the units gives the same
+            // peaks, small ones included, with ten times the areas.
+            double[][] withSmall = { new[] { 2.0, 1000.0, 0.05 }, new[] { 4.0, 500.0, 0.05 }, new[] { 4.3, 100.0, 0.05 }, new[] { 6.0, 30.0, 0.05 } };
+            var (x, y) = Chromatograms.Trace(withSmall, noise: 1.0);
+            List<IChromPeak> once = Chromatograms.Peaks(IntegratorFactory.GetIntegrator(IntegratorType.General).FindPeaks(new QuantChromatogram(x, y)));
+            List<IChromPeak> tenfold = Chromatograms.Peaks(IntegratorFactory.GetIntegrator(IntegratorType.General).FindPeaks(new QuantChromatogram(x, y.Select(v => v * 10).ToArray())));
+            Assert.Equal(new[] { 2.0, 4.0, 4.3, 6.0 }, tenfold.Select(p => Math.Round(p.CenterX, 1)));
+            Assert.Equal(once.Select(p => p.Area * 10), tenfold.Select(p => p.Area), (a, b) => Math.Abs(a / b - 1) < 1e-6);
         }
 
         private static QuantChromPeakList List(params double[] heightsAndAreas)
@@ -75,6 +84,9 @@ namespace PeakIntegration.Tests
 
             IPSetRangeCollection covering = Integrator.GetTimeRangeFilter(chrom, new MinMaxRange(0, 30));
             Assert.True(covering.Ranges.IsEmpty());
+            Assert.False(covering.UseRanges);
+            // Each call has its own collection: the later call leaves the earlier window alone.
+            Assert.Equal(4.7, Assert.Single(inside.Ranges.Cast<IRange>()).Start);
         }
     }
 }

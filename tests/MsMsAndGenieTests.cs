@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative;
@@ -32,6 +33,8 @@ namespace PeakIntegration.Tests
                 double flat = (peaks[i].StartY + peaks[i].EndY) / 2;
                 Assert.Equal(curved ? peaks[i].StartY : flat, peaks[i].StartBaselineY, 3);
                 Assert.Equal(curved ? peaks[i].EndY : flat, peaks[i].EndBaselineY, 3);
+                // the width at half height, converted to minutes with the positions
+                Assert.InRange(peaks[i].Width / (2.3548 * known[2]), 0.97, 1.03);
             }
         }
 
@@ -132,6 +135,12 @@ namespace PeakIntegration.Tests
             Assert.Equal(0.01, genie.ParseIntegratorParameters(null).InitialThreshold);
             Assert.Equal(0.01, genie.ParseIntegratorParameters("").InitialThreshold);
             Assert.Equal(0.01, genie.ParseIntegratorParameters("<PSetGenieIntegrator><oops").InitialThreshold);
+            // Stored values read the same whatever the machine's culture.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            IPSetGenieIntegrator underGerman = GenieIntegrator.CreateFromXML(a);
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Assert.Equal(0.05, underGerman.InitialThreshold);
+            Assert.Equal(0.2, underGerman.TimedEvents[0].Value);
 
             Assert.True(GenieIntegrator.AreParametersEqual(a, Genie(0.05, "<TimedEvent Code=\"Threshold\" Time=\"3\" Value=\"0.2\"/>") + " "));
             Assert.False(GenieIntegrator.AreParametersEqual(a, b));

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.QuantAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative;
@@ -18,6 +21,15 @@ namespace PeakIntegration.Tests
             QuantXYData tic = Chromatograms.Make(Chromatograms.ThreePeaks, noise: 0.5);
             IPeakList peaks;
             ((IFindPeaks)new TicIntegrator()).FindPeaks(tic, null, out peaks);
+            Assert.Equal(new[] { 2.0, 4.0, 6.0 }, peaks.Select(p => Math.Round(p.CenterX, 1)));
+            // The apex slice counts once in the area.
+            for (int i = 0; i < 3; i++)
+                Assert.InRange(((IChromPeak)peaks[i]).Area / Chromatograms.Area(Chromatograms.ThreePeaks[i]), 0.98, 1.02);
+
+            // A bump of 10 on a slope of 20 per minute is measured from its higher end point and
+            // stays within the noise.
+            QuantXYData sloped = Chromatograms.Make(Chromatograms.ThreePeaks.Append(new[] { 5.0, 10.0, 0.05 }).ToArray(), noise: 0.5, slope: 20);
+            ((IFindPeaks)new TicIntegrator()).FindPeaks(sloped, null, out peaks);
             Assert.Equal(new[] { 2.0, 4.0, 6.0 }, peaks.Select(p => Math.Round(p.CenterX, 1)));
         }
 
@@ -121,6 +133,7 @@ namespace PeakIntegration.Tests
         {
             QuantitationDataSet method = new QuantitationDataSet();
             var counted = Compound(method, null, r => { r.PeakFilterThreshold = "9"; r.PeakFilterThresholdValue = 5; r.ThresholdNumberOfPeaks = 2; });
+            var byArea = Compound(method, null, r => { r.PeakFilterThreshold = "AbsoluteArea"; r.PeakFilterThresholdValue = 5; });
             var bad = Compound(method, null, r => { r.PeakFilterThreshold = "Tallest"; r.PeakFilterThresholdValue = 5; });
 
             IPSetPeakFilter filter = Integrator.GetPeakFilterParameters(counted);
@@ -128,11 +141,14 @@ namespace PeakIntegration.Tests
             Assert.Equal(5, filter.PeakHeightAbsThreshold);
             Assert.Equal(2, filter.MaximumPeakCount);
             Assert.True(filter.FilterOnHeight);
-            // The filter is one shared instance: the next call keeps the count it does not reset.
-            Assert.Same(filter, Integrator.GetPeakFilterParameters((QuantitationDataSet.TargetCompoundRow)null));
+            // Each call builds its own filter: an area filter with no count flag has no count
+            // limit and does not filter on height, and the earlier filter keeps its count.
+            IPSetPeakFilter area = Integrator.GetPeakFilterParameters(byArea);
+            Assert.Equal(5, area.PeakAreaAbsThreshold);
+            Assert.Equal(int.MaxValue, area.MaximumPeakCount);
+            Assert.False(area.FilterOnHeight);
             Assert.Equal(2, filter.MaximumPeakCount);
             Assert.Throws<ArgumentException>(() => Integrator.GetPeakFilterParameters(bad));
-            filter.MaximumPeakCount = int.MaxValue;
         }
 
         [Fact]
@@ -170,7 +186,14 @@ namespace PeakIntegration.Tests
             PSetClaireIntegrator halfLearned = wrapper.ProcessManualIntegrationResultForClaire(row, chrom, limits);
             Assert.False(halfLearned.IsLearnCompleted);
             Assert.True(File.Exists(halfLearned.ManualIntegrationResultFilePath));
+            // Written under one culture, the X range reads back the same under another.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             row.IntegrationParameters = halfLearned.WriteXML();
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            PSetClaireIntegrator read = new PSetClaireIntegrator();
+            read.ReadXML(row.IntegrationParameters);
+            Assert.Equal(halfLearned.XStart, read.XStart);
+            Assert.Equal(halfLearned.XEnd, read.XEnd);
             PSetClaireIntegrator learned = wrapper.ProcessManualIntegrationResultForClaire(row, chrom, limits);
             Assert.True(learned.IsLearnCompleted);
             Assert.False(File.Exists(halfLearned.ManualIntegrationResultFilePath));
@@ -184,6 +207,18 @@ namespace PeakIntegration.Tests
             }
             Assert.Throws<ArgumentException>(() => wrapper.ProcessManualIntegrationResultForClaire(Compound(method, "Agile"), chrom, limits));
             Assert.Throws<ArgumentException>(() => wrapper.ProcessManualIntegrationResultForClaire(row, chrom, null));
+
+            // A saved result naming a type that is not this library's is refused unread.
+            string foreign = Path.Combine(folder, "foreign.bin");
+            using (FileStream stream = File.Create(foreign))
+                new BinaryFormatter().Serialize(stream, new List<int> { 1 });
+            row.IntegrationParameters = new PSetClaireIntegrator(foreign, 1.0, 2.0).WriteXML();
+            Assert.Throws<SerializationException>(() => wrapper.ProcessManualIntegrationResultForClaire(row, chrom, limits));
+
+            // With no parameters the wrapper finds the peaks unbiased.
+            IPeakList plain;
+            ((IFindPeaks)new PFIWrapper()).FindPeaks(chrom, null, out plain);
+            Assert.Equal(auto.Select(p => p.StartX), Chromatograms.Peaks(plain).Select(p => p.StartX));
         }
 
         [Fact]

@@ -183,7 +183,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
     /// <summary>
     /// Copies the peak field by field, including a separate copy of the baseline coefficients, so
-    /// the result shares no array with its source. PeakError is not copied.
+    /// the result shares no array with its source.
     /// </summary>
     private IMsMsChromPeak ConvertToArcherPeak(IMsMsChromPeak peak)
     {
@@ -207,6 +207,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
       chromPeak.Base2Start = peak.Base2Start;
       chromPeak.Base2End = peak.Base2End;
       chromPeak.PeakStatus = peak.PeakStatus;
+      chromPeak.PeakError = peak.PeakError;
       return chromPeak;
     }
 

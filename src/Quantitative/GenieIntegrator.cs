@@ -467,18 +467,17 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                         switch (parameterName)
                         {
                             case "InitialAreaReject":
-                                // double.Parse uses the current culture, so the decimal separator
-                                // that is accepted depends on the machine settings.
-                                genieParams.InitialAreaReject = double.Parse(parameterValue);
+                                // Stored values use the invariant culture, whatever the machine's.
+                                genieParams.InitialAreaReject = double.Parse(parameterValue, CultureInfo.InvariantCulture);
                                 break;
                             case "InitialEnableShoulders":
                                 genieParams.InitialEnableShoulders = bool.Parse(parameterValue);
                                 break;
                             case "InitialPeakWidth":
-                                genieParams.InitialPeakWidth = double.Parse(parameterValue);
+                                genieParams.InitialPeakWidth = double.Parse(parameterValue, CultureInfo.InvariantCulture);
                                 break;
                             case "InitialThreshold":
-                                genieParams.InitialThreshold = double.Parse(parameterValue);
+                                genieParams.InitialThreshold = double.Parse(parameterValue, CultureInfo.InvariantCulture);
                                 break;
                             case "UseDataScaleFactor":
                                 genieParams.UseDataScaleFactor = bool.Parse(parameterValue);
@@ -498,8 +497,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                             // Enum.Parse is case-sensitive here, and it accepts either a member
                             // name or a numeric string.
                             timedEvent.Code = (GenieTimedEventCode)Enum.Parse(typeof(GenieTimedEventCode), te.Attributes["Code"].InnerText);
-                            timedEvent.Time = double.Parse(te.Attributes["Time"].InnerText);
-                            timedEvent.Value = double.Parse(te.Attributes["Value"].InnerText);
+                            timedEvent.Time = double.Parse(te.Attributes["Time"].InnerText, CultureInfo.InvariantCulture);
+                            timedEvent.Value = double.Parse(te.Attributes["Value"].InnerText, CultureInfo.InvariantCulture);
                             // Events are added in document order. That order matters to
                             // AreTimedEventsEqual.
                             genieParams.TimedEvents.Add(timedEvent);

@@ -90,12 +90,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         /// </summary>
         public static IPSetRangeCollection GetTimeRangeFilter(IChromatogram chromatogram, IRange rangeOfInterest)
         {
-            // because no cache size required, simply reset and return the sTimeRanges object (who's reset is unchanged)
-           IPSetRangeCollection timeRanges = sTimeRanges;
-           // The shared static collection is reset to the empty range set on every call, so a
-           // previous call's window never leaks into this one. The same instance is handed out
-           // each time and is overwritten by the next call.
-           sTimeRanges.Ranges = sEmptyRangeColl;
+            // because no cache size required, simply return a new collection with no ranges
+           IPSetRangeCollection timeRanges = new PSetTimeRangeCollection();
+           // Every call gets its own collection, starting with the empty range set and UseRanges
+           // false, so no call's window leaks into another or is overwritten by another thread.
+           timeRanges.Ranges = sEmptyRangeColl;
            
            // check the need of a filter (when is rtOfinterest < chromRange then no need to filter...)
            double chromXMax = chromatogram.Limits.XMax;
@@ -117,9 +116,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 }
             }
 
-           // Despite the summary, this never returns null: when no window applies, it returns the
-           // shared collection holding the empty range set, with UseRanges left as any earlier
-           // call set it.
+           // Despite the summary, this never returns null: when no window applies, it returns a
+           // collection holding the empty range set, with UseRanges false.
            return timeRanges;
         }
 
@@ -246,10 +244,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         /// </summary>
         private static IPSetPeakFilter CreatePeakFilter(string filterType, double threshold, int maxPeakCount)
         {
-            // The returned filter is one shared static instance, so every caller gets the same
-            // object, and fields set by an earlier call (another threshold type, MaximumPeakCount,
-            // FilterOnHeight) stay set unless this call overwrites them.
-            IPSetPeakFilter peakFilter = sPeakFilter;
+            // Each call builds its own filter, so no integrator shares settings with another.
+            // FilterOnHeight is set only for the height thresholds below.
+            IPSetPeakFilter peakFilter = new PSetChromPeakFilter();
+            peakFilter.FilterOnHeight = false;
             // Enum.Parse throws when the name is not a PeakFilterType member, and throws on a null
             // string. Configured defaults reach here through the same path.
             peakFilter.PeakFilter = (PeakFilterType)Enum.Parse(typeof(PeakFilterType), filterType);
@@ -274,8 +272,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     break;
             }
 
-            // MaximumPeakCount is written only when bit 0 is set; otherwise the count from an
-            // earlier call on the shared filter remains.
+            // MaximumPeakCount is written only when bit 0 is set; otherwise no count limit applies.
             if (IsMaxPeakCountRequested(peakFilter.PeakFilter))
             {
                 peakFilter.MaximumPeakCount = maxPeakCount;

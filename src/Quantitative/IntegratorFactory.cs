@@ -90,8 +90,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     {
         /// <summary>
         /// Default RTE settings: every point used (sampling 1), no smoothing, the 9-point detection
-        /// filter (3), start and stop thresholds of 5000 and 2500 (the finder divides them by its Y
-        /// scale factor, 1e6 for ordinary data, and takes them relative to the signal), peak location
+        /// filter (3), start and stop thresholds of 0.05 and 0.025 (relative to the signal), peak location
         /// by apex (0), baseline reset after 6 points (0), valley ratio 100 percent (0), drop-line
         /// baseline (0).
         /// </summary>
@@ -136,8 +135,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         {
             DataPointSampling = 1;
             DetectionFiltering = 3;
-            StartThreshold = 5000;
-            StopThreshold = 2500;
+            StartThreshold = 0.05;
+            StopThreshold = 0.025;
         }
 
         public int DataPointSampling { get; set; }

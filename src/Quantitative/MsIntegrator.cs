@@ -55,8 +55,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
       // instance, so subclass peak finders are not used for manual peaks.
       IIntegrator integrator = IntegratorFactory.GetIntegrator(IntegratorType.MsIntegrator);
 
-      // The peak list is passed by ref through an interface-typed local. Whatever the finder
-      // stores in peakListOut is not copied back into peaklist.
+      // The peak list is passed by ref through an interface-typed local, and whatever the finder
+      // stores in peakListOut is copied back into peaklist.
       IPeakList peakListOut = peaklist;
 
       // Call the peak finder
@@ -64,6 +64,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         chromatogram,
         findPeaksParameters,
         ref peakListOut);
+      peaklist = (IChromPeakList)peakListOut;
 
       // Returns null when the finder's result is not an IChromPeak.
       return peak as IChromPeak;

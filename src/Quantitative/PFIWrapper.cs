@@ -125,10 +125,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         private PSetClaireIntegrator SaveHalfBakedResults(IChromatogram chrom, MinMaxRange manualIntLimits)
         {
             // Take the source path of the chromatogram and serialize the chromatogram
-            // there as binary, with a unique temporary file name.
+            // there as binary, with a random file name.
             String path = chrom.Description.DataSource.SourcePath;
 
-            String fileName = System.IO.Path.GetFileName(System.IO.Path.GetTempFileName());
+            String fileName = System.IO.Path.GetRandomFileName();
 
             String newPath = System.IO.Path.Combine(path, fileName);
 
@@ -155,6 +155,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             using (Stream stream = new FileStream(expertChomFilePath, FileMode.Open, FileAccess.Read))
             {
                 IFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new OwnTypesBinder();
                 expertChrom = (IChromatogram)formatter.Deserialize(stream);
             }
 
@@ -184,6 +185,21 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         }
 
         #region Private methods
+
+        /// <summary>
+        /// The saved result is a chromatogram of this library, so only this library's types are
+        /// bound; a file naming any other type is refused before that type is created.
+        /// </summary>
+        private sealed class OwnTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = typeof(PFIWrapper).Assembly.GetType(typeName);
+                if (type == null || assemblyName != typeof(PFIWrapper).Assembly.FullName)
+                    throw new SerializationException("Not a type of the saved chromatogram: " + typeName);
+                return type;
+            }
+        }
 
         /// <summary>
         /// Validates all inputs params. Throws exceptions if inputs are not valid.
@@ -293,7 +309,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
                         // Run the algorithm:
                         MsMsClairvoyance claireData = new MsMsClairvoyance();
-                        string ccc = paraSetClaire.Clairvoyance;
+                        string ccc = paraSetClaire == null ? null : paraSetClaire.Clairvoyance;
                         if (ccc != null)
                         {
                             msms.NewInitClaireData(ref ccc, ref claireData);
@@ -560,7 +576,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 p.Base1End = fxStore.GetX(toIndex1);
                 if (unit != DataUnit.Minute && fxdb != null)
                 {
-                    p.Base1Start = fxdb.AcquisitionMetaData.Interpolate(unit, DataUnit.Minute, p.Base1Start);
+                    p.Base1Start = fxdb.AcquisitionMetaData.Convert(unit, DataUnit.Minute, p.Base1Start);
                     p.Base1End = fxdb.AcquisitionMetaData.Convert(unit, DataUnit.Minute, p.Base1End);
                 }
             }

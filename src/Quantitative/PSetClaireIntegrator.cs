@@ -95,7 +95,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public bool IsLearnCompleted
         {
-            get { return (m_clairvoyance != null);  }
+            get { return !String.IsNullOrEmpty(m_clairvoyance);  }
         }
 
         #endregion
@@ -114,13 +114,12 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             m_clairvoyance = XmlUtil.GetElementText(root, CLAIRVOYANCE_ELEMENT, false);
 
             // An empty Clairvoyance element counts as "not learned" here. The path and X range are
-            // then required and parsed with the current culture, so a decimal written under
-            // another culture may fail to parse or parse to a different value.
+            // then required, in the invariant culture WriteXML uses.
             if (m_clairvoyance == null || m_clairvoyance == String.Empty)
             {
                 m_manIntResultFilePath = XmlUtil.GetElementText(root, PATH_ELEMENT);
-                m_xStart = Double.Parse(XmlUtil.GetElementText(root, X_START_ELEMENT));
-                m_xEnd = Double.Parse(XmlUtil.GetElementText(root, X_END_ELEMENT));
+                m_xStart = Double.Parse(XmlUtil.GetElementText(root, X_START_ELEMENT), System.Globalization.CultureInfo.InvariantCulture);
+                m_xEnd = Double.Parse(XmlUtil.GetElementText(root, X_END_ELEMENT), System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -140,10 +139,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             else
             {
                 writer.WriteElementString(PATH_ELEMENT, m_manIntResultFilePath);
-                // ToString uses the current culture, matching the Double.Parse in ReadXML only
-                // when both run under the same culture.
-                writer.WriteElementString(X_START_ELEMENT, m_xStart.ToString());
-                writer.WriteElementString(X_END_ELEMENT, m_xEnd.ToString());
+                // The invariant culture, so ReadXML reads the same values under any culture.
+                writer.WriteElementString(X_START_ELEMENT, m_xStart.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                writer.WriteElementString(X_END_ELEMENT, m_xEnd.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
             writer.WriteEndElement();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
@@ -88,8 +89,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                         m_timedEvents.Add(new GenieTimedEvent
                         {
                             Code = (GenieTimedEventCode)Enum.Parse(typeof(GenieTimedEventCode), te.Attributes["Code"].InnerText),
-                            Time = double.Parse(te.Attributes["Time"].InnerText),
-                            Value = double.Parse(te.Attributes["Value"].InnerText)
+                            Time = double.Parse(te.Attributes["Time"].InnerText, CultureInfo.InvariantCulture),
+                            Value = double.Parse(te.Attributes["Value"].InnerText, CultureInfo.InvariantCulture)
                         });
                     }
                     continue;
@@ -97,10 +98,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 string value = n.SelectSingleNode("Value").InnerText;
                 switch (id)
                 {
-                    case "InitialAreaReject": InitialAreaReject = double.Parse(value); break;
+                    case "InitialAreaReject": InitialAreaReject = double.Parse(value, CultureInfo.InvariantCulture); break;
                     case "InitialEnableShoulders": InitialEnableShoulders = bool.Parse(value); break;
-                    case "InitialPeakWidth": InitialPeakWidth = double.Parse(value); break;
-                    case "InitialThreshold": InitialThreshold = double.Parse(value); break;
+                    case "InitialPeakWidth": InitialPeakWidth = double.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "InitialThreshold": InitialThreshold = double.Parse(value, CultureInfo.InvariantCulture); break;
                     case "UseDataScaleFactor": UseDataScaleFactor = bool.Parse(value); break;
                     default: throw new ArgumentException("Unknown Genie parameter " + id);
                 }

@@ -245,6 +245,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         {
             double leftArea = 0.0;
             double rightArea = 0.0;
+            double apexSlice = 0.0;
             int apex = m_peak.Apex;
             // Turns the offset at x[Start] into an intercept at x = 0 so the loop can use
             // baselineIntercept + slope * x.
@@ -271,7 +272,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 }
 
                 double slice = deltaX * (yArray[idx] - baselineY);
-                // The apex slice counts in both halves, so the total area contains it twice.
+                // The apex slice counts in both halves for the symmetry; the area takes it once.
+                if (idx == apex)
+                {
+                    apexSlice = slice;
+                }
                 if (idx <= apex)
                 {
                     leftArea += slice;
@@ -281,7 +286,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     rightArea += slice;
                 }
             }
-            m_area = leftArea + rightArea;
+            m_area = leftArea + rightArea - apexSlice;
             // When leftArea is zero the symmetry is infinite or NaN.
             m_symmetry = rightArea / leftArea;
         }

@@ -133,9 +133,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         }
 
         /// <summary>
-        /// Only the X positions are scaled here. Width, FullWidthAtHalfMaximum and the baseline
-        /// coefficients stay in the old units, so a sloped baseline is evaluated against rescaled
-        /// offsets.
+        /// The X positions, Width and FullWidthAtHalfMaximum are scaled, and the baseline
+        /// coefficients with them, so a sloped baseline keeps its Y values.
         /// </summary>
         internal override void ConvertXAxisUnits(double conversionFactor)
         {
@@ -143,6 +142,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             // For example, with a factor of 60, StartX 1.5 becomes 90.
             m_endX *= conversionFactor;
             m_startX *= conversionFactor;
+            m_width *= conversionFactor;
+            m_fullWidthHalfMaximum *= conversionFactor;
             // The baseline is a polynomial in (x - StartX), so its slope and curve scale inversely.
             for (int i = 1; m_baselineCoefficients != null && i < m_baselineCoefficients.Length; i++)
                 m_baselineCoefficients[i] /= Math.Pow(conversionFactor, i);

@@ -102,8 +102,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             int endTime = (int)(MILLISECONDS_PER_MINUTE * fxData.Limits.XMax);
 
             double yOffset;
-            // The same scale factor and offset must be applied to the data, the thresholds and
-            // later undone on area, height and baseline, or results come back in the wrong units.
+            // The same scale factor and offset must be applied to the data and later undone on
+            // area, height and baseline, or results come back in the wrong units.
             double yScaleFactor = YScaleFactor(fxData, false, false, out yOffset);
             bool retry = false;
             WhereBuffer[] whereArray = null;
@@ -427,9 +427,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 msip.bunch = (short)-msip.bunch;
 
             msip.digital_filter = (byte)rteParams.DetectionFiltering;
-            // Thresholds are divided by the scale factor here while the data is multiplied by it.
-            msip.start_dthresh = rteParams.StartThreshold / yScaleFactor;
-            msip.stop_dthresh = rteParams.StopThreshold / yScaleFactor;
+            // The thresholds are relative: the finder compares each slope with a threshold times
+            // the signal, so the scale factor cancels and is not applied to them.
+            msip.start_dthresh = rteParams.StartThreshold;
+            msip.stop_dthresh = rteParams.StopThreshold;
             msip.peak_location = (byte)rteParams.PeakLocation;
             msip.bline_reset = (short)rteParams.BaselineReset;
             msip.valley = rteParams.BaselineValley;

@@ -756,13 +756,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 m_list.Clear();
         }
 
-        /// <summary>
-        /// This read is not under m_myLock, so it can run while another thread is changing m_list.
-        /// </summary>
         bool ICollection<IPeak>.Contains(IPeak peak)
         {
             // Note: m_list.Contains(peak) does not work for our custom peak types as only references are matched
-            return m_list.Contains(peak);
+            lock (m_myLock)
+                return m_list.Contains(peak);
         }
 
         void ICollection<IPeak>.CopyTo(IPeak[] array, int arrayIndex)

@@ -501,7 +501,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
             int start = BackwardScan(apex, bwdScanEnd);
 
             // The higher of the two end points is the reference floor.
-            double maxMinimumY = Math.Min(m_yArray[start], m_yArray[end]);
+            double maxMinimumY = Math.Max(m_yArray[start], m_yArray[end]);
             double peakHeight = m_yArray[apex] - maxMinimumY;
             double noiseH = m_noiseFactor * MIN_PEAK_HEIGHT_IN_NOISE_UNITS;
             // Threshold grows with the floor, e.g. floor 100 and noise factor 1 give 100*6*6 =
