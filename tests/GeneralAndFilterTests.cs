@@ -26,14 +26,15 @@ namespace PeakIntegration.Tests
             Assert.InRange(peaks[0].FullWidthAtHalfMaximum, 0.11, 0.125);
             Assert.InRange(peaks[0].Symmetry, 0.9, 1.1);
 
-            // The thresholds are relative, so the same trace in ten times the units gives the same
-            // peaks, small ones included, with ten times the areas.
+            // The thresholds are relative and the scaled data stays in the integrator's range, so
+            // the same trace in a thousand times the units gives the same peaks, small ones
+            // included, with a thousand times the areas.
             double[][] withSmall = { new[] { 2.0, 1000.0, 0.05 }, new[] { 4.0, 500.0, 0.05 }, new[] { 4.3, 100.0, 0.05 }, new[] { 6.0, 30.0, 0.05 } };
             var (x, y) = Chromatograms.Trace(withSmall, noise: 1.0);
             List<IChromPeak> once = Chromatograms.Peaks(IntegratorFactory.GetIntegrator(IntegratorType.General).FindPeaks(new QuantChromatogram(x, y)));
-            List<IChromPeak> tenfold = Chromatograms.Peaks(IntegratorFactory.GetIntegrator(IntegratorType.General).FindPeaks(new QuantChromatogram(x, y.Select(v => v * 10).ToArray())));
-            Assert.Equal(new[] { 2.0, 4.0, 4.3, 6.0 }, tenfold.Select(p => Math.Round(p.CenterX, 1)));
-            Assert.Equal(once.Select(p => p.Area * 10), tenfold.Select(p => p.Area), (a, b) => Math.Abs(a / b - 1) < 1e-6);
+            List<IChromPeak> scaled = Chromatograms.Peaks(IntegratorFactory.GetIntegrator(IntegratorType.General).FindPeaks(new QuantChromatogram(x, y.Select(v => v * 1000).ToArray())));
+            Assert.Equal(new[] { 2.0, 4.0, 4.3, 6.0 }, scaled.Select(p => Math.Round(p.CenterX, 1)));
+            Assert.Equal(once.Select(p => p.Area * 1000), scaled.Select(p => p.Area), (a, b) => Math.Abs(a / b - 1) < 1e-6);
         }
 
         private static QuantChromPeakList List(params double[] heightsAndAreas)

@@ -384,9 +384,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             if (yMin < 0.0)
                 yOffset = -yMin;
 
-            // Picks the largest of 1e6, 1000 or 1 that keeps yMax times the factor within Int64;
-            // for example yMax 1e12 gives about 9.2e6, so the factor is 1e6.
-            double scaleFactor = Int64.MaxValue / yMax;
+            // Picks the largest of 1e6, 1000 or 1 that keeps yMax times the factor within Int32,
+            // the integrator's rounding range; for example yMax 1e5 gives about 21475, so the
+            // factor is 1000.
+            double scaleFactor = Int32.MaxValue / yMax;
             // If yMax is zero or negative the quotient is infinite or negative, so the result is
             // 1e6 or 1 respectively.
             if (scaleFactor > 1.0e6)
