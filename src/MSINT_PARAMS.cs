@@ -64,9 +64,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             // use.
             area_threshold = 0.0;
             start_dthresh = 0.0;
-            // stop_dthresh is assigned nowhere here, so it keeps the default of 0.0 for a double
-            // field.
-            start_dthresh = 0.0;
+            stop_dthresh = 0.0;
             valley = 0.0;
             max_peaks = 0;
             bunch = 0;

@@ -88,11 +88,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis
      // Clamps to the Int32 range before casting, so the cast cannot overflow.
      int result;
      double d1;
-     d1 = Math.Max((double)Int32.MinValue, x);
+     d1 = Math.Max(Int32.MinValue, x);
 
-     if (d1 > (double)Int32.MaxValue)
+     if (d1 > Int32.MaxValue)
      {
-       d1 = (double)Int32.MaxValue;
+       d1 = Int32.MaxValue;
      }     
 
      if (d1 > 0)
@@ -578,7 +578,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       {
         short iback=(short) (i-1);
         if (where[i - 1].s_start - where[iback - 1].s_stop >
-         ((int)bl_scan - 1))
+         (bl_scan - 1))
         {
         
           left_s = where[i - 1].s_start;
@@ -617,7 +617,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       // scans; if none is found, the last peak gives the right base.
       for (Int16 i = j; i < max; i++) {
         short iplus = (short) (i+1);
-        if (where[iplus - 1].s_start - where[i - 1].s_stop >= ((int)bl_scan) - 1)
+        if (where[iplus - 1].s_start - where[i - 1].s_stop >= bl_scan - 1)
         {
           right_s = where[i - 1].s_stop;
           right_a = where[i - 1].s_bl_d;
@@ -692,8 +692,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     double adj_data, tan_data;
 
     bool left_right;
-    double  start_a = (double)where[j - 1].s_trap;
-    double stop_a = (double)where[j - 1].s_bl_d;
+    double  start_a = where[j - 1].s_trap;
+    double stop_a = where[j - 1].s_bl_d;
     
     // Tangent skimming starts from the higher end and walks toward the apex.
     if (start_a > stop_a)
@@ -832,17 +832,17 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         // their old baselines.
         if (vert_rise == 0.0)
         {
-          return 3; // IDS_MSINT_ZERODIV
+          return IDS_MSINT_ZERODIV;
         }
         
-        mina = (double)Math.Abs(old_l - old_r) / (double)vert_rise;
+        mina = Math.Abs(old_l - old_r) / vert_rise;
 
         int s_start = where[i - 1].s_start;
-        xnew_l = (double)old_l;
+        xnew_l = old_l;
         fit_l = MSINT_FITLN_8(s_start, slope, intercept);
         
         int s_stop = where[i - 1].s_stop;
-        xnew_r = (double)old_r;
+        xnew_r = old_r;
         fit_r = MSINT_FITLN_8(s_stop, slope, intercept);
         
         if (ts.TraceVerbose)
@@ -948,7 +948,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         }
         where[i - 1].s_corr = where[i - 1].s_raw -
            ((where[i - 1].s_trap +
-            where[i - 1].s_bl_d) * (double)(where[i - 1].s_stop - where[i - 1].s_start)) / 2.0;
+            where[i - 1].s_bl_d) * (where[i - 1].s_stop - where[i - 1].s_start)) / 2.0;
         where[i - 1].lType = new_ltype;
         where[i - 1].rType = new_rtype;
     }
@@ -1102,22 +1102,22 @@ namespace Agilent.MassSpectrometry.DataAnalysis
   {
     // centroid of the part of the peak above a given fraction of its height
     double dPeakArea, dPeakXTotalArea, dp1;
-    double dMaxY = ((double)pSignal.GetData(pSignal.YDATA(where[i].max_scan)));
+    double dMaxY = pSignal.GetData(pSignal.YDATA(where[i].max_scan));
     
-    double dMaxBaseline = (double)Math.Min(where[i].s_trap, where[i].s_bl_d);
+    double dMaxBaseline = Math.Min(where[i].s_trap, where[i].s_bl_d);
 
     // The cut line is the fraction dParam of the height above the lower base, raised to whichever
     // base is higher; only the part of the peak above it adds to the centroid.
     double dPeakHeightLine = ((dMaxY - dMaxBaseline) * dParam) + dMaxBaseline;
     
-    if ((double)where[i].s_trap > dPeakHeightLine)
+    if (where[i].s_trap > dPeakHeightLine)
     {
-      dPeakHeightLine = (double)where[i].s_trap;
+      dPeakHeightLine = where[i].s_trap;
     }
 
-    if ((double)where[i].s_bl_d > dPeakHeightLine)
+    if (where[i].s_bl_d > dPeakHeightLine)
     {
-      dPeakHeightLine = (double)where[i].s_bl_d;
+      dPeakHeightLine = where[i].s_bl_d;
     }
 
     centroid = 0;
@@ -1128,7 +1128,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     /* for all points on peak */
     for (UInt16 j = where[i].first_scan; j <= where[i].last_scan; ++j)
     {
-      double dScanIntensity = (double)pSignal.GetData(pSignal.YDATA(j));
+      double dScanIntensity = pSignal.GetData(pSignal.YDATA(j));
 
       if (dScanIntensity > dPeakHeightLine)
       {
@@ -1282,14 +1282,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       -userParams.area_threshold);
     
     bl_scan = (Int16) ( userParams.bline_reset + 1);
-    v_bunch = (Int16) userParams.bunch;
+    v_bunch = userParams.bunch;
     
     
     start_thresh = userParams.start_dthresh;
     stop_thresh = userParams.stop_dthresh;
     valley = userParams.valley;
     
-    max_j = (Int16)userParams.max_peaks;
+    max_j = userParams.max_peaks;
     
     // A bline_reset of -1 gives bl_scan 1 and 0 gives 6; any other value gives bline_reset + 1.
     if (userParams.bline_reset == -1)
@@ -1334,7 +1334,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         break;
       
       case MSINT_9POINT: // 9pt fil
-        dig_fil = (UInt16)MSINT_MAX_SMOOTH;
+        dig_fil = MSINT_MAX_SMOOTH;
         break;
     }
     
@@ -1389,9 +1389,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       }
 
       // too many peaks: raise the thresholds and try again
-      start_thresh *= (double)2.0;
-      stop_thresh *= (double)2.0;
-      amt *= (double)2.0;
+      start_thresh *= 2.0;
+      stop_thresh *= 2.0;
+      amt *= 2.0;
       recallCount++;
     }
     while (recallCount < 9);
@@ -1404,7 +1404,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     
     if (result == IDS_MSINT_TOO_MANY_PEAKS)
     { 
-        return 2; // peak overload
+        return IDS_MSINT_BUF_OVERFLOW; // peak overload
     }
     result = msint_new_b(j, bl_scan, pSignal, sclow, valley, v_bunch, 
         _baselineTangent);
@@ -1450,7 +1450,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       // IDS_MSINT_ZERODIV.
       if (where[n].s_stop == where[n].s_start)
       {
-        return 3;
+        return IDS_MSINT_ZERODIV;
       }
 
       double scale_factor = (userParams.scale_factor == 0 ? 1 :
@@ -1591,7 +1591,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     // Finds the first scan at or after timeLo; if none is found, the last scan is used.
     for (i = 0; i < xvalScans; i++)
     {
-      y = (double)pSignal.GetData(pSignal.XDATA(i));
+      y = pSignal.GetData(pSignal.XDATA(i));
       if (y >= timeLo)
       {
         break;
@@ -1602,7 +1602,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     if (i == xvalScans)
     {
       // we want a scan right at least
-      i = (int)(i - 1);
+      i--;
     }
 
     if (i<0)
@@ -1626,7 +1626,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     if (i == xvalScans) 
     {
       // we want a scan right at least
-      i = (int)(i - 1);
+      i--;
     }
 
     if (i<0)
@@ -1637,8 +1637,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     
     
     /* check the base line */
-    baselineLeft_y = pSignal.GetData(pSignal.YDATA((int)base_start));
-    baselineRight_y = pSignal.GetData(pSignal.YDATA((int)base_end));
+    baselineLeft_y = pSignal.GetData(pSignal.YDATA(base_start));
+    baselineRight_y = pSignal.GetData(pSignal.YDATA(base_end));
 
     // Baseline ends that fall below the data are only rejected when checkBaseline is set.
     if(
@@ -1652,9 +1652,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       }
     }
 
-    where[0].s_start = (int)base_start;
-    where[0].s_stop = (int)base_end;
-    where[0].s_max = (int)base_start;
+    where[0].s_start = base_start;
+    where[0].s_stop = base_end;
+    where[0].s_max = base_start;
     baselineLeft_y = (int)pSignal.GetData(pSignal.YDATA(base_start));
     baselineRight_y = (int)pSignal.GetData(pSignal.YDATA(base_end));
     
@@ -1665,7 +1665,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     for (j = base_start; j <= base_end; j++)
     {
       double local_max;
-      x = (double)j;
+      x = j;
       local_max = pSignal.GetData(pSignal.YDATA(j));
       if(local_max>max_val)
       {
@@ -1709,7 +1709,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
           lYBaselineLeft 
           // slope
           +
-          ((double)(x - baselineLeft_x)/(double)(xValRange)
+          ((x - baselineLeft_x)/xValRange
       * (lYBaselineRight - lYBaselineLeft)
           )));
 
@@ -1728,8 +1728,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     int yBlinePoint,  // doesn't need to be an int now...
     out int rsltX)
   {
-    int result;
-
     double x1,y1,x2,y2;
 
     // just set it to ZERO if it does not exist
@@ -1745,7 +1743,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     x2 = pSignal.GetData(pSignal.XDATA( i));
     y2 = pSignal.GetData(pSignal.YDATA( i));
 
-    Int16 k = (Int16)(-1);
+    Int16 k = -1;
 
     // k picks the scan i-1 or i by which one is nearer in x, moved by the baseline y test.
     if ((x2 - xBlinePoint) > (xBlinePoint - x1))
@@ -1760,10 +1758,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     k++;
   }
 
-  result = i + k;
-
-  
-  rsltX = result;
+  rsltX = i + k;
   }
 
   //end v_Select_Xvalue

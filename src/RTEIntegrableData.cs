@@ -36,7 +36,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         {
             m_nSize = nSize;
             myData = new double[nSize];
-            return;
         }
 
         /// <summary>
@@ -48,7 +47,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         {
             // The index is one-based: GetData(1) returns myData[0]. Pair it with XDATA/YDATA,
             // which give one-based positions.
-            return (double)myData[i-1];
+            return myData[i-1];
         }
 
         /// <summary>
@@ -58,7 +57,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         public long GetSize()
         {
             // Integer division: a size of 7 gives 3 pairs, and the odd element is ignored.
-            return (long)(m_nSize / 2);
+            return m_nSize / 2;
         }
 
         /// <summary>
