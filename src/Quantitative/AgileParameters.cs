@@ -46,7 +46,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             get { return m_smoothingKernelSize; }
         }
 
-        IParameterSet Agilent.MassSpectrometry.DataAnalysis.IFindPeaksParameters.ParameterSetByType(Type desiredType)
+        IParameterSet IFindPeaksParameters.ParameterSetByType(Type desiredType)
         {
             throw new NotImplementedException();
         }

@@ -276,9 +276,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 {                
                     // attempt to parse out Genie integration params from method
                     IPSetGenieIntegrator genieParams1 
-                         = CreateFromXML(paramXML1) as IPSetGenieIntegrator;
+                         = CreateFromXML(paramXML1);
                     IPSetGenieIntegrator genieParams2
-                         = CreateFromXML(paramXML2)  as IPSetGenieIntegrator;
+                         = CreateFromXML(paramXML2);
                         
                     // If either string cannot be read, CreateFromXML returns null, and the member
                     // access here throws into the catch below.
@@ -360,7 +360,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             {
                 // attempt to parse out Genie integration params from the xml parameter string
                 IPSetGenieIntegrator genieParams 
-                     = new PSetGenieIntegrator() as IPSetGenieIntegrator;
+                     = new PSetGenieIntegrator();
                 XmlTextReader reader = new XmlTextReader(new StringReader(paramXML));
                 reader.XmlResolver = null;
                 genieParams.ReadXml(reader);

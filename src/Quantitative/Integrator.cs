@@ -68,7 +68,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 SetCompatibleWrapper(chromatogram);      
 
                 // call Peak Integration code : 
-                peakFinder.FindPeaks((IFXData)chromatogram, peakFinderParams, out peakList);
+                peakFinder.FindPeaks(chromatogram, peakFinderParams, out peakList);
 
                 // compute chrom metrics that are only computed in AD Integrator :
                 if(GetType()!=IntegratorType.Agile)

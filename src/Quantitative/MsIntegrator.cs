@@ -84,14 +84,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     }
 
     /// <summary>
-    /// Manual integration reuses the shared default RTE integrator settings. The cast yields null
-    /// if sDefaultRTEParams is not an IPSetRTEIntegrator.
+    /// Manual integration reuses the shared default RTE integrator settings.
     /// </summary>
     protected override IFindPeaksParameters CreateManualPeakParameters(
       IPSetPeakFilter peakFilterParams, IPSetManualIntegration manualIntParams)
     {
       var mip = new FindPeaksManualGeneralChromParameters();
-      mip.PeakFinderParameters = GeneralIntegrator.sDefaultRTEParams as IPSetRTEIntegrator;
+      mip.PeakFinderParameters = GeneralIntegrator.sDefaultRTEParams;
       mip.PeakFilterParameters = peakFilterParams;
       mip.ManualPeakParameters = manualIntParams;
       return mip;

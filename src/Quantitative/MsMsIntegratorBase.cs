@@ -17,7 +17,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
   /// </summary>
   public abstract class MsMsIntegratorBase : Integrator
   {
-    #region ctros
+    #region ctors
 
     public MsMsIntegratorBase(IFindPeaks peakFinder) :
       base(peakFinder)
@@ -25,7 +25,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
     #endregion
 
-    #region friend ctros
+    #region friend ctors
 
     internal MsMsIntegratorBase(IFindPeaks peakFinder, QuantitationDataSet.TargetCompoundRow compoundRow)
       : base(peakFinder, compoundRow) { }
@@ -33,7 +33,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     internal MsMsIntegratorBase(IFindPeaks peakFinder, QuantitationDataSet.TargetQualifierRow qualifierRow)
       : base(peakFinder, qualifierRow) { }
 
-    #endregion friend ctros
+    #endregion friend ctors
     #region Properties
 
     /// <summary>

@@ -96,7 +96,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             }
 
             PSetClaireIntegrator ms = null;
-            // If PCFile is empty, then this is the halfbacked.
+            // If PCFile is empty, then this is the half-baked.
             if (compoundRow.IsIntegrationParametersNull() || (compoundRow.IntegrationParameters == String.Empty))
             {
                 ms = SaveHalfBakedResults(chrom, manualIntLimits);
@@ -118,7 +118,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         }
 
         /// <summary>
-        /// Saves manual integration result in half backed manner in the chromatogram's source path.
+        /// Saves manual integration result in half-baked manner in the chromatogram's source path.
         /// </summary>
         /// <param name="chrom">chromatogram</param>
         /// <param name="manualIntLimits">manual integration peak limits interactively set by user </param>
@@ -151,8 +151,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         public PSetClaireIntegrator LearnMyBias(IChromatogram chrom, MinMaxRange manualIntLimits, PSetClaireIntegrator halfBaked)
         {
             IChromatogram expertChrom = null;
-            string expertChomFilePath = halfBaked.ManualIntegrationResultFilePath;
-            using (Stream stream = new FileStream(expertChomFilePath, FileMode.Open, FileAccess.Read))
+            string expertChromFilePath = halfBaked.ManualIntegrationResultFilePath;
+            using (Stream stream = new FileStream(expertChromFilePath, FileMode.Open, FileAccess.Read))
             {
                 IFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new OwnTypesBinder();
@@ -177,11 +177,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             msms.MsMsOneStop(ref A, ref B, ref baseLimit, ref midLimit, ref summary, ref peaklistpath, ref quantchrompath, ref claireData);
 
             // Clean up.
-            File.Delete(expertChomFilePath);
+            File.Delete(expertChromFilePath);
 
-            string ccc = null;
-            msms.ClaireDataString(ref ccc);
-            return new PSetClaireIntegrator() { Clairvoyance = ccc };
+            string clairvoyance = null;
+            msms.ClaireDataString(ref clairvoyance);
+            return new PSetClaireIntegrator() { Clairvoyance = clairvoyance };
         }
 
         #region Private methods
@@ -305,14 +305,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     try
                     {
                         // Initialize misc. integration params
-                        PSetClaireIntegrator paraSetClaire = (PSetClaireIntegrator)(object)parameters;
+                        PSetClaireIntegrator paraSetClaire = (PSetClaireIntegrator)parameters;
 
                         // Run the algorithm:
                         MsMsClairvoyance claireData = new MsMsClairvoyance();
-                        string ccc = paraSetClaire == null ? null : paraSetClaire.Clairvoyance;
-                        if (ccc != null)
+                        string clairvoyance = paraSetClaire == null ? null : paraSetClaire.Clairvoyance;
+                        if (clairvoyance != null)
                         {
-                            msms.NewInitClaireData(ref ccc, ref claireData);
+                            msms.NewInitClaireData(ref clairvoyance, ref claireData);
                         }
                         SordidError error = SordidError.ERR_NONE;
                         string errMsg = String.Empty;
@@ -334,7 +334,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 // Convert all info in innerPkList, innerSpikeList and innerSummary to Output peakList object.
                 ConvertPeakListFromInnerFormat(pkl, innerPkList, innerSpikeList, innerSummary, fxData);
 
-                // Convert Units of all peaks and their baseline start/end from index to original ununts.
+                // Convert Units of all peaks and their baseline start/end from index to original units.
                 ConvertUnits(pkl, fxData);
 
                 // Set output data.
@@ -636,9 +636,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             }
 
             p.BaselineCoefficients = baselineCoefficients;
-
-            double ystart = p.StartBaselineY;
-            double yend = p.EndBaselineY;
         }
 
         /// <summary>
@@ -716,7 +713,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         }
 
         /// <summary>
-        /// Converts Units of all peaks and their baseline start/end from index to original ununts.
+        /// Converts Units of all peaks and their baseline start/end from index to original units.
         /// </summary>
         /// <param name="pkl">output peak list</param>
         /// <param name="fxData">input data</param>
@@ -821,8 +818,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                             {
                                 double start = amd.Convert(du, DataUnit.Minute, rc[i].Start);
                                 double end = amd.Convert(du, DataUnit.Minute, rc[i].End);
-                                IMinMaxRange tempr = new MinMaxRange(start, end);
-                                localRangeParams.Add(tempr);
+                                localRangeParams.Add(new MinMaxRange(start, end));
                             }
                         }
                     }

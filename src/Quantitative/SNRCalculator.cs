@@ -44,8 +44,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             snrParams.NoiseRegions = noiseRegions;    // SNR parameter.
             snrParams.NoiseTypeDefinition = noiseType;  // SNR parameter.
             snrParams.NoiseMultiplier = noiseMultiplier;    // SNR parameter.
-            // The cast throws InvalidCastException if the chromatogram does not implement IFXData.
-            snrCalc.CalculateSignalToNoise((IFXData)chromatogram, snrParams);
+            snrCalc.CalculateSignalToNoise(chromatogram, snrParams);
         }
 
         //
@@ -87,9 +86,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             if (start < end)
             {
                 MinMaxRange noiseRange = new MinMaxRange(start, end);
-                IRange range = noiseRange;
-                range.DataValueType = Agilent.MassSpectrometry.DataAnalysis.DataValueType.MSResult;
-                range.DataUnit = Agilent.MassSpectrometry.DataAnalysis.DataUnit.Minutes;
+                noiseRange.DataValueType = Agilent.MassSpectrometry.DataAnalysis.DataValueType.MSResult;
+                noiseRange.DataUnit = Agilent.MassSpectrometry.DataAnalysis.DataUnit.Minutes;
                 noiseRegions.Add(noiseRange);
             }
         }
@@ -270,9 +268,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         {
             // The list capacity starts at half the array length; this only sets the starting size,
             // not a limit.
-            int lenEighth = xArray.Length >> 1;  // 1/2 of a full array's length.
-            List<double> dblListX = new List<double>(lenEighth);
-            List<float> dblListY = new List<float>(lenEighth);
+            int lenHalf = xArray.Length >> 1;  // 1/2 of a full array's length.
+            List<double> dblListX = new List<double>(lenHalf);
+            List<float> fltListY = new List<float>(lenHalf);
             for (int idx = 0; idx < xArray.Length; ++idx)
             {
                 double xVal = xArray[idx];
@@ -286,11 +284,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                         break;
                     }
                     dblListX.Add(xVal);
-                    dblListY.Add(yArray[idx]);
+                    fltListY.Add(yArray[idx]);
                 }
             }
             noiseX = dblListX.ToArray();
-            noiseY = dblListY.ToArray();
+            noiseY = fltListY.ToArray();
         }
         //----------------------------------------------------------------------
         #endregion
