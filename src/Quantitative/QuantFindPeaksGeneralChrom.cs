@@ -117,10 +117,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 MSINT_PARAMS msip = SetRTEParameters(m_rteParams, m_filterParams, yScaleFactor);
 
                 RTEIntAlgorithm ia = new RTEIntAlgorithm();
-                // Peak count is capped at 250 here and in max_peaks; newPeaks receives how many
-                // entries of the where buffer are valid.
+                // Peak count is capped at the where buffer's size here and in max_peaks; newPeaks
+                // receives how many entries of the where buffer are valid.
                 ia.int_VCmd(rteData, fxData.Limits.Count, 1, fxData.Limits.YMax, fxData.Limits.YMin,
-                            endTime, startTime, msip, 250, ref newPeaks, 1, 0.0);
+                            endTime, startTime, msip, RTEIntAlgorithm.MSINT_RSLT_SIZE, ref newPeaks, 1, 0.0);
                 whereArray = ia.where;
 
                 // Check s_corr for possible overflow
@@ -181,7 +181,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             IFXStore store = fxData.XYStore;
 
             // If the Y value of at least one point inside the area checked is greater 
-            // than Y of the baskline as well as greater than the Y of the line to discover flat 218A-4D-5-31 
+            // than Y of the baseline as well as greater than the Y of the line to discover flat 218A-4D-5-31 
             bool negateY = false;
             double sign = 1;
             // For MS chromatograms the drawn baseline is always used as is; other data may be
@@ -311,7 +311,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             ((ISortByAttribute)iPkList).Sort(ResultAttribute.RetentionTime);
         }
 
-        // Calculates fromula based on two baselines
+        // Calculates formula based on two baselines
         // Y = y0 + ( (y1-y0) / (x1-x0) ) * (X-x0)
         // where
         // y0 = Baseline1 at start
@@ -437,7 +437,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             msip.valley = rteParams.BaselineValley;
             msip.baseline_pref = (byte)rteParams.BaselinePreference;
             msip.scale_factor = 1.0;
-            msip.max_peaks = 250;
+            msip.max_peaks = RTEIntAlgorithm.MSINT_RSLT_SIZE;
 
             // Abs filter => percent_thresh == 0 & use area_threshold 
             if (filterParameters.FilterTypeIsEnabled(PeakFilterType.Area))
@@ -487,15 +487,15 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             ipk.StartX = where.s_start * MINUTES_PER_MILLISECOND;
             ipk.EndX = where.s_stop * MINUTES_PER_MILLISECOND;
             ipk.Width = (where.s_stop - where.s_start) * MINUTES_PER_MILLISECOND;
-            ipk.StartIndex = (int)where.first_scan;
-            ipk.EndIndex = (int)where.last_scan;
+            ipk.StartIndex = where.first_scan;
+            ipk.EndIndex = where.last_scan;
             // Area and height are unscaled but the offset is not removed from them; Y values at
             // the three indices are read from the original data.
             ipk.Area = where.s_corr / yScaleFactor;
             ipk.Height = where.s_pkht / yScaleFactor;
-            ipk.MaxY = xyStore.GetY((int)where.max_scan);
-            ipk.StartY = xyStore.GetY((int)where.first_scan);
-            ipk.EndY = xyStore.GetY((int)where.last_scan);
+            ipk.MaxY = xyStore.GetY(where.max_scan);
+            ipk.StartY = xyStore.GetY(where.first_scan);
+            ipk.EndY = xyStore.GetY(where.last_scan);
             return ipk;
         }
         #endregion

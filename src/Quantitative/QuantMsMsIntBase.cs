@@ -453,26 +453,23 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             double linearCoefficient = D * (slope + curve * 2 * pStart);
             double constantCoefficient = intercept + slope * pStart + curve * (pStart * pStart);
 
-            double[] coeff2 = null;
+            double[] baselineCoefficients = null;
             // With no curvature only the constant and linear terms are stored, so the coefficient
             // array has 2 entries instead of 3.
             if (curve == 0)
             {
-                coeff2 = new double[2];
-                coeff2[0] = constantCoefficient;
-                coeff2[1] = linearCoefficient;
+                baselineCoefficients = new double[2];
+                baselineCoefficients[0] = constantCoefficient;
+                baselineCoefficients[1] = linearCoefficient;
             }
             else
             {
-                coeff2 = new double[3];
-                coeff2[0] = constantCoefficient;
-                coeff2[1] = linearCoefficient;
-                coeff2[2] = quadraticCoefficient;
+                baselineCoefficients = new double[3];
+                baselineCoefficients[0] = constantCoefficient;
+                baselineCoefficients[1] = linearCoefficient;
+                baselineCoefficients[2] = quadraticCoefficient;
             }
-            p.BaselineCoefficients = coeff2;
-
-            double sy = p.StartBaselineY;
-            double ey = p.EndBaselineY;
+            p.BaselineCoefficients = baselineCoefficients;
         }
         private void ConvertPeakStatus(IMsMsChromPeak p, MsMsIntPeak innerPk)
         {
@@ -689,8 +686,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 // A scan counts as scan-based only when none of the MS/MS scan-type bits is set.
                 // Other chromatogram types always count as not scan-based.
                 bool isMixedMSMS = ((scanType & MSScanType.CIDorMRM_Mixed) > 0);
-                bool isCIDorMRM = ((scanType & MSScanType.ConstantNeutralLoss) > 0);
-                bool isNL = ((scanType & MSScanType.CIDorMRM) > 0);
+                bool isNL = ((scanType & MSScanType.ConstantNeutralLoss) > 0);
+                bool isCIDorMRM = ((scanType & MSScanType.CIDorMRM) > 0);
 
                 if (!isCIDorMRM && !isMixedMSMS && !isNL)
                     isScan = true;
