@@ -14,7 +14,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
         int m_leftStart ;
         int m_leftEnd;
         int m_apex;
-        int m_rigthStart;
+        int m_rightStart;
         int m_rightEnd ;
         List<IntPeak> m_mergedPeaks; ///< Child peaks if this peak is a merger
 
@@ -27,7 +27,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
         {
             m_apex = apex;
             m_leftStart = m_leftEnd = start;
-            m_rigthStart = m_rightEnd = end;
+            m_rightStart = m_rightEnd = end;
             m_mergedPeaks = mergedPeaks;
         }
 
@@ -48,9 +48,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
             set { m_leftEnd = value; }
         }
 
-        public int RigthStart {
-            get { return m_rigthStart; }
-            set { m_rigthStart = value; }
+        public int RightStart {
+            get { return m_rightStart; }
+            set { m_rightStart = value; }
         }
 
         internal bool IsSpike {
@@ -394,18 +394,17 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
         {
             int count = 0;
             double yPrev = m_yArray[start];
-            bool aboveMean = (yPrev > mean);
+            bool prevAboveMean = (yPrev > mean);
 
             for (int j = start+1; j <= end; j++) {
                 double y = m_yArray[j];
-                // Despite its name, this flag holds whether the current sample is above the mean.
-                bool prevAboveMean = (y > mean);
-                if ((aboveMean && !prevAboveMean) ||
-                    (!aboveMean && prevAboveMean)) {
+                bool aboveMean = (y > mean);
+                if ((prevAboveMean && !aboveMean) ||
+                    (!prevAboveMean && aboveMean)) {
                     ++ count;
                 }
                 yPrev = y;
-                aboveMean = prevAboveMean;
+                prevAboveMean = aboveMean;
             } 
             return count;
         }
@@ -672,7 +671,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative {
                     }
                 }
                 // nBins - 1 divisions put the top mean into the last bin instead of past it.
-                binSize = maxSignal / (double) (nBins - 1);
+                binSize = maxSignal / (nBins - 1);
                 foreach (NoiseRange nr in m_noiseRanges) {
                     int bin = (int) (nr.MeanSignal / binSize);
                     if (histog[bin] == null) {
