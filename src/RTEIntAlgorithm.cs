@@ -1198,7 +1198,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                               RTEIntegrableData pSignal, 
                               ref int centroid)
 {
-    double middle, slope, intercept, y, temp5, bottom=0.0;
+    double middle, slope, intercept, y, xValue, bottom=0.0;
     UInt16 ticks;
 
     middle = ((where[i].s_stop-where[i].s_start));
@@ -1220,12 +1220,12 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     for (ticks = where[i].first_scan; ticks <= where[i].last_scan; 
       ++ticks)
     {
-      temp5 = (pSignal.GetData(pSignal.XDATA(ticks)));
+      xValue = (pSignal.GetData(pSignal.XDATA(ticks)));
       // The baseline line is built in scan units but evaluated at the x value here.
-      y = pSignal.GetData(pSignal.YDATA(ticks))-MSINT_FITLN_8(temp5, slope, 
+      y = pSignal.GetData(pSignal.YDATA(ticks))-MSINT_FITLN_8(xValue, slope, 
         intercept);
       bottom+=y;
-      middle+=y*temp5;
+      middle+=y*xValue;
     }
 
     

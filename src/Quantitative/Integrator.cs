@@ -48,8 +48,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
             // Time restrictions (CacheSize):
             IPSetRangeCollection timeRestrictions = GetTimeRangeFilter(chromatogram, rtRangeOfInterest);
-            // timeRestrictions is never null here. Only MS/MS chromatogram parameters accept the
-            // restriction, and other parameter types ignore the window.
+            // Only MS/MS chromatogram parameters accept the restriction, and other parameter types
+            // ignore the window.
             if(timeRestrictions != null)
             {
                 FindPeaksMsMsChromParameters msmsParams = peakFinderParams as FindPeaksMsMsChromParameters;
@@ -86,7 +86,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         /// <summary>
         /// get params for time range filter (PSetRangeCollection)
-        /// returns non null value only when need for a time range filter exists
+        /// UseRanges is set only when need for a time range filter exists
         /// </summary>
         public static IPSetRangeCollection GetTimeRangeFilter(IChromatogram chromatogram, IRange rangeOfInterest)
         {
@@ -116,8 +116,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 }
             }
 
-           // Despite the summary, this never returns null: when no window applies, it returns a
-           // collection holding the empty range set, with UseRanges false.
+           // When no window applies, this is a collection holding the empty range set, with
+           // UseRanges false.
            return timeRanges;
         }
 

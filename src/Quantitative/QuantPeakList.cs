@@ -9,7 +9,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 {
 	/// <summary>
 	/// Peak list whose filters and sorts rewrite m_list in place; members that take m_myLock
-	/// serialize with each other, but Contains and the enumerators read m_list without it.
+	/// serialize with each other, but the enumerators read m_list without it.
 	/// </summary>
 	public class QuantPeakList : ISerializable, IPeakList
 	{
@@ -74,9 +74,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 				// defined order, since List.Sort is unstable.
 				sortedList.Reverse();
 				double heightThreshold = filters.PeakHeightAbsThreshold;
-				// The cast truncates the count toward zero; a count of zero or less empties the
-				// list.
-				RemoveSortedPeaksBelowHeightThreshold(sortedList, heightThreshold, (int)(filters.MaximumPeakCount));
+				// A count of zero or less empties the list.
+				RemoveSortedPeaksBelowHeightThreshold(sortedList, heightThreshold, filters.MaximumPeakCount);
 			}
 		}
 
@@ -106,7 +105,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 // A zero or negative maximum height gives a zero or negative threshold, so no peak
                 // is dropped for height.
                 double heightThreshold = (peakMaxHeight * filters.PeakHeightPctThreshold) / 100.0;
-                RemoveSortedPeaksBelowHeightThreshold(sortedList, heightThreshold, (int)(filters.MaximumPeakCount));
+                RemoveSortedPeaksBelowHeightThreshold(sortedList, heightThreshold, filters.MaximumPeakCount);
             }
         }
         #endregion
@@ -130,7 +129,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 cpList.Reverse();
 
                 double areaThreshold = filters.PeakAreaAbsThreshold;
-                RemoveSortedPeaksBelowAreaThreshold(cpList, areaThreshold, (int)(filters.MaximumPeakCount));
+                RemoveSortedPeaksBelowAreaThreshold(cpList, areaThreshold, filters.MaximumPeakCount);
             }
         }
 
@@ -155,7 +154,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 // of 4000.
                 double peakMaxArea = sortedList[0].Area;
                 double areaThreshold = (peakMaxArea * filters.PeakAreaPctThreshold) / 100.0;
-                RemoveSortedPeaksBelowAreaThreshold(sortedList, areaThreshold, (int)(filters.MaximumPeakCount));
+                RemoveSortedPeaksBelowAreaThreshold(sortedList, areaThreshold, filters.MaximumPeakCount);
             }
         }
 
@@ -196,8 +195,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         }
 
         /// <summary>
-        /// Same rule as the height version, applied to area; the peaks came from m_list, so the
-        /// cast back to IPeak holds.
+        /// Same rule as the height version, applied to area.
         /// </summary>
         private void RemoveSortedPeaksBelowAreaThreshold(List<IChromPeak> sortedList, double threshold, int maxKeepCount)
         {
@@ -205,7 +203,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             foreach (IChromPeak chromPeak in sortedList)
             {
                 if (m_list.Count >= maxKeepCount) break;
-                if (chromPeak.Area >= threshold) m_list.Add((IPeak)chromPeak);
+                if (chromPeak.Area >= threshold) m_list.Add(chromPeak);
             }
             if (m_list.Count > 1)
             {
